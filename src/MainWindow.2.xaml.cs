@@ -153,6 +153,12 @@ public partial class MainWindow : Window
         }
         if (showingTabOverview) RenderTabOverview();
     }
+    private static T? FindParent<T>(DependencyObject child) where T : DependencyObject
+    {
+        for (var parent = VisualTreeHelper.GetParent(child); parent is not null; parent = VisualTreeHelper.GetParent(parent))
+            if (parent is T match) return match;
+        return null;
+    }
     private static MenuItem BookmarkFolderMenu(string name) => new()
     {
         Header = BookmarkHeader(name),
@@ -349,7 +355,7 @@ public partial class MainWindow : Window
                 () => { SelectTab(tab); }, () => { CloseTab(tab); RenderTabOverview(); }));
         foreach (var page in (settings.ClosedTabs ?? []).Where(page => Matches(page.Title, page.Url, filter)).Take(20))
             RecentTabCards.Children.Add(TabCard(page.Title, page.Url, closedTabPreviews.GetValueOrDefault(page.Url),
-                () => { _ = AddTabAsync(page.Url); }));
+                () => { _ = AddTabAsync(page.Url); }, null));
         RecentTabsTitle.Visibility = RecentTabCards.Children.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
     }
 

@@ -349,7 +349,7 @@ public partial class MainWindow : Window, IComponentConnector
 					url = article.Url,
 					source = article.Source,
 					thumbnail = article.Thumbnail,
-					time = (DateTimeOffset.TryParse(article.Published, out DateTimeOffset result) ? result.ToLocalTime().ToString("g") : "")
+					published = (DateTimeOffset.TryParse(article.Published, out DateTimeOffset result) ? result.ToLocalTime().ToString("g") : "")
 				});
 			if (!string.IsNullOrWhiteSpace(city))
 			{

@@ -140,7 +140,7 @@ public partial class MainWindow : Window
                 ? normal.Height : Origin.ActualHeight;
             // Topmost and not activated, so it stays above other windows during the drag without
             // taking focus. Finish undoes both if the tab stays in it.
-            return new MainWindow(null, false, null, Origin, detached: true)
+            return new MainWindow(null, false, null, Origin, floatingForDrag: true)
             {
                 WindowStartupLocation = WindowStartupLocation.Manual,
                 Width = Math.Max(Origin.MinWidth, width),
@@ -388,6 +388,14 @@ public partial class MainWindow : Window
     {
         public int X;
         public int Y;
+    }
+
+    /// <summary>
+    /// Locale indexes that T() is given by name.
+    /// </summary>
+    private static class Strings
+    {
+        public const int NewTab = 0, NoDownloads = 15, DownloadCompleted = 17, DownloadMissingFile = 18;
     }
 
     private enum FillMode

@@ -88,11 +88,11 @@ public partial class MainWindow : Window
     }
 
     private async Task FillPasswordAsync(
-        BrowserTab tab, ulong navigation, PasswordVault.Account account)
+        BrowserTab tab, ulong navigation, PasswordVault.Account account, FillMode mode = FillMode.Manual)
     {
         try
         {
-            if (await TryFillPasswordAsync(tab, navigation, account)) return;
+            if (await TryFillPasswordAsync(tab, navigation, account, mode)) return;
         }
         catch
         {
@@ -460,6 +460,8 @@ public partial class MainWindow : Window
     }
 
     private string T(int key) => Locale.Get(settings.Language, key);
+
+    private string P(PasswordText text) => PasswordLocale.Get(settings.Language, text);
 
     private void ApplyLanguage()
     {

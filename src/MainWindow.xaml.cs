@@ -42,7 +42,6 @@ public partial class MainWindow : Window
     private Popup? passwordSavePrompt;
     private Action? dismissPasswordSavePrompt;
     private BrowserTab? activeTab;
-    private readonly List<BookmarkEntry> hiddenBookmarks = new();
     /// <summary>
     /// Fills only in the top-level HTTPS page whose origin equals expectedOrigin. It needs exactly
     /// one usable password field: the focused one, or else the only candidate. That field's form
@@ -113,7 +112,6 @@ public partial class MainWindow : Window
 }";
     private CoreWebView2Environment? environment;
     private bool showingTabOverview;
-    private BrowserSettings settings = null!;
     private bool hasNewDownloads;
     private bool downloadArrowAnimating;
     private SettingsWindow? settingsWindow;
@@ -281,6 +279,25 @@ public partial class MainWindow : Window
         OpenBrowserMenu(menu, anchor, anchor == BookmarkOverflow);
     }
 
+    /// <summary>
+    /// Opens the menu under the anchor with left edges aligned. With allowHorizontalFlip, WPF may
+    /// take the second placement instead, right edges aligned, when the first does not fit on
+    /// screen.
+    /// </summary>
+    private static void OpenBrowserMenu(ContextMenu menu, FrameworkElement anchor, bool allowHorizontalFlip)
+    {
+        menu.PlacementTarget = anchor;
+        menu.Placement = PlacementMode.Custom;
+        menu.CustomPopupPlacementCallback = (popupSize, targetSize, _) =>
+        {
+            CustomPopupPlacement left = new(new System.Windows.Point(0, targetSize.Height), PopupPrimaryAxis.Horizontal);
+            CustomPopupPlacement right = new(new System.Windows.Point(targetSize.Width - popupSize.Width, targetSize.Height),
+                PopupPrimaryAxis.Horizontal);
+            return allowHorizontalFlip ? [left, right] : [left];
+        };
+        menu.IsOpen = true;
+    }
+
     private void PopulateBookmarkMenu(ItemCollection items, IEnumerable<BookmarkEntry> entries)
     {
         foreach (BookmarkEntry entry in entries)
@@ -423,6 +440,37 @@ public partial class MainWindow : Window
         path.StartsWith(folder + "/", StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
+    /// The entries shown directly in a folder ("" is the bar), in list order: its own pages, and
+    /// each subfolder one level down once, wherever a page or placeholder first reaches it.
+    /// </summary>
+    private List<BookmarkEntry> DirectBookmarks(string folder)
+    {
+        List<BookmarkEntry> entries = [];
+        HashSet<string> subfolders = new(StringComparer.OrdinalIgnoreCase);
+        foreach (SavedPage page in settings.Bookmarks)
+        {
+            if (page.Folder.Equals(folder, StringComparison.OrdinalIgnoreCase))
+            {
+                if (!page.IsBookmarkFolder) entries.Add(new BookmarkEntry(page, page.Folder));
+            }
+            else if (folder.Length == 0 || InFolder(page.Folder, folder))
+            {
+                int end = page.Folder.IndexOf('/', folder.Length == 0 ? 0 : folder.Length + 1);
+                string subfolder = end < 0 ? page.Folder : page.Folder[..end];
+                if (subfolders.Add(subfolder)) entries.Add(new BookmarkEntry(null, subfolder));
+            }
+        }
+        return entries;
+    }
+
+    private static void ClearBookmarkDropMark()
+    {
+        if (bookmarkDropMark is null) return;
+        (VisualTreeHelper.GetParent(bookmarkDropMark) as AdornerLayer)?.Remove(bookmarkDropMark);
+        bookmarkDropMark = null;
+    }
+
+    /// <summary>
     /// Into is only valid on a folder, and null marks the placement as invalid. Before or After a
     /// folder means its parent, and beside a page means the page's folder.
     /// </summary>
@@ -473,7 +521,7 @@ public partial class MainWindow : Window
         // Removed before anchor indexes are read, so insertAt refers to the list without the moved
         // pages.
         bookmarks.RemoveAll(movedPages.Contains);
-        int[] anchorPositions = anchors.Select(bookmarks.IndexOf).Where(index => index >= 0).ToArray();
+        int[] anchorPositions = anchors.Select(item => bookmarks.IndexOf(item)).Where(index => index >= 0).ToArray();
         // Before goes ahead of the anchor's first page and After goes past its last. With no
         // anchors left, the pages go at the end.
         int insertAt = anchorPositions.Length == 0 ? bookmarks.Count
@@ -508,4 +556,9 @@ public partial class MainWindow : Window
         ref NativeRect rect, uint style, bool menu, uint exStyle, uint dpi);
     [DllImport("user32.dll")] private static extern bool SetWindowPos(nint window,
         nint insertAfter, int x, int y, int width, int height, uint flags);
+
+    private const uint SWP_NOSIZE = 0x0001, SWP_NOMOVE = 0x0002, SWP_NOZORDER = 0x0004, SWP_NOACTIVATE = 0x0010;
+    private const uint GW_HWNDNEXT = 2;
+    private const uint WS_CAPTION = 0x00C00000, WS_SYSMENU = 0x00080000, WS_THICKFRAME = 0x00040000,
+        WS_MINIMIZEBOX = 0x00020000, WS_MAXIMIZEBOX = 0x00010000;
 }

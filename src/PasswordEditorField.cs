@@ -181,7 +181,7 @@ internal sealed class PasswordEditorField : DockPanel
     private void UpdateEyeButton()
     {
         // The label names the action a click will take, not the current state.
-        var label = text(revealed ? PasswordText.Hide : PasswordText.Show);
+        var label = text(revealed ? PasswordText.HidePassword : PasswordText.ShowPassword);
         visibilityButton.ToolTip = label;
         AutomationProperties.SetName(visibilityButton, label);
         // Stretch.Uniform scales by the wider side. The outline spans x 2 to 22, so the scale is

@@ -690,7 +690,7 @@ internal sealed class SettingsWindow : Window
 		var editor = new Window
 		{
 			Owner = owner,
-			Title = Text(account is null ? PasswordText.AddTitle : PasswordText.EditTitle),
+			Title = Text(account is null ? PasswordText.Add : PasswordText.Edit),
 			SizeToContent = SizeToContent.Height,
 			Width = 470,
 			MaxHeight = SystemParameters.WorkArea.Height,
