@@ -42,10 +42,12 @@ static partial class ChromeFavicons
 			while (sqlite3_step(statement) == Row)
 			{
 				var pageUrl = Marshal.PtrToStringUTF8(sqlite3_column_text(statement, 0));
+				// The blob is read before its size, as SQLite asks.
+				var blob = sqlite3_column_blob(statement, 1);
 				var length = sqlite3_column_bytes(statement, 1);
 				if (pageUrl is null || length == 0) continue;
 				var image = new byte[length];
-				Marshal.Copy(sqlite3_column_blob(statement, 1), image, 0, length);
+				Marshal.Copy(blob, image, 0, length);
 				icons.TryAdd(pageUrl, image);
 				if (Uri.TryCreate(pageUrl, UriKind.Absolute, out var uri)) icons.TryAdd(uri.Host, image);
 			}
