@@ -25,6 +25,10 @@ public partial class MainWindow
             if (call.RootElement.GetProperty("name").GetString() == PasswordEventsBinding)
                 tab.Host.HandlePasswordEvent(tab, call.RootElement.GetProperty("payload").GetString() ?? "");
         };
+        // Chromium runs scripts added for new documents, and installs bindings into new contexts,
+        // only while the Page and Runtime domains are enabled in this session.
+        await core.CallDevToolsProtocolMethodAsync("Page.enable", "{}");
+        await core.CallDevToolsProtocolMethodAsync("Runtime.enable", "{}");
         await core.CallDevToolsProtocolMethodAsync("Runtime.addBinding",
             JsonSerializer.Serialize(new { name = PasswordEventsBinding, executionContextName = PasswordEventsWorld }));
         await core.CallDevToolsProtocolMethodAsync("Page.addScriptToEvaluateOnNewDocument", JsonSerializer.Serialize(new

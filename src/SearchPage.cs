@@ -63,7 +63,7 @@ const post=value=>window.chrome.webview.postMessage(value);
 const labels={empty:{{JsonSerializer.Serialize(SearchPageLocale.Get(language,2))}},error:{{JsonSerializer.Serialize(SearchPageLocale.Get(language,4))}},loading:{{JsonSerializer.Serialize(SearchPageLocale.Get(language,1))}}};
 let category='all',page=0;
 document.querySelector('#search').addEventListener('submit',e=>{e.preventDefault();const q=document.querySelector('#query').value.trim();if(q)post('search:'+q)});
-document.querySelectorAll('[data-category]').forEach(button=>button.onclick=()=>{window.setCategory(button.dataset.category);post('category:'+button.dataset.category)});
+document.querySelectorAll('#categories [data-category]').forEach(button=>button.onclick=()=>{window.setCategory(button.dataset.category);post('category:'+button.dataset.category)});
 document.querySelector('#more').onclick=()=>post('more');
 window.setCategory=value=>{category=value;page=0;document.body.dataset.category=value;document.querySelectorAll('[data-category]').forEach(button=>button.classList.toggle('active',button.dataset.category===value));document.querySelector('#results').replaceChildren();document.querySelector('#results').className='results '+value;document.querySelector('#state').textContent=labels.loading;document.querySelector('#more').classList.remove('show')};
 window.searchError=()=>{document.querySelector('#state').textContent=labels.error;document.querySelector('#more').classList.remove('show')};

@@ -43,11 +43,11 @@ internal static class StartPage
         // Languages not listed fall back to the Latin "Browser".
         string identity = language switch { "az" or "uz" or "tk" => "Brauzer", "kk" or "ky" or "ru" => "Браузер", "fr" => "Navigateur", _ => "Browser" };
         // Placeholder names must never be substrings of one another, because Replace swaps every
-        // occurrence. The pairs __CITY__/__CITY_JSON__ and __SEARCH__/__SEARCH_LABEL_HTML__ avoid
-        // this only because the text after the shared part differs. Values going into markup are
-        // HTML-encoded. The two *_JSON values are serialized instead, because they land inside
-        // script as string literals. renderNews fills titles and sources through textContent, so
-        // news text is never parsed as HTML.
+        // occurrence. The pairs __CITY__/__CITY_JSON__, __LOCALNEWS__/__LOCALNEWS_JSON__ and
+        // __SEARCH__/__SEARCH_LABEL_HTML__ avoid this only because the text after the shared part
+        // differs. Values going into markup are HTML-encoded. The *_JSON values are serialized
+        // instead, because they land inside script as string literals. renderNews fills titles and
+        // sources through textContent, so news text is never parsed as HTML.
         return """
 <!doctype html><html lang="__LANG__"><head><meta charset="utf-8"><meta name="viewport" content="width=device-width,initial-scale=1">
 <style>
@@ -63,9 +63,9 @@ const post=v=>window.chrome.webview.postMessage(v);
 document.querySelector('.search').addEventListener('submit',e=>{e.preventDefault();let q=document.querySelector('#query').value.trim();if(q)post('search:'+q)});
 document.querySelector('#refresh').onclick=()=>{window.setNewsLoading(true);post('refreshnews')};
 window.setNewsLoading=busy=>{let button=document.querySelector('#refresh');button.disabled=busy;button.classList.toggle('loading',busy)};
-window.setNewsCity=city=>{document.querySelector('#city').textContent=city+' · __LOCALNEWS__'};
+window.setNewsCity=city=>{document.querySelector('#city').textContent=city+' · '+__LOCALNEWS_JSON__};
 document.querySelector('#city').onclick=()=>{let input=document.querySelector('#cityinput');input.hidden=false;input.value=__CITY_JSON__;input.focus()};
-document.querySelector('#cityinput').onkeydown=e=>{if(e.key==='Enter'){post('city:'+e.target.value);e.target.hidden=true;document.querySelector('#city').textContent=e.target.value+' · __LOCALNEWS__'}};
+document.querySelector('#cityinput').onkeydown=e=>{if(e.key==='Enter'){post('city:'+e.target.value);e.target.hidden=true;document.querySelector('#city').textContent=e.target.value+' · '+__LOCALNEWS_JSON__}};
 window.renderNews=items=>{window.setNewsLoading(false);let box=document.querySelector('#news');box.replaceChildren();if(!items.length){let p=document.createElement('p');p.className='empty';p.textContent=__EMPTY_JSON__;box.append(p);return}for(let a of items){let link=document.createElement('a');link.className='card';link.href=a.url;if(a.thumbnail){let picture=document.createElement('img');picture.src=a.thumbnail;picture.alt='';picture.loading='lazy';link.append(picture)}let title=document.createElement('strong');title.textContent=a.title;let meta=document.createElement('small');meta.textContent=a.source+(a.published?' · '+a.published:'');link.append(title,meta);box.append(link)}};
 </script></body></html>
 """
@@ -75,6 +75,7 @@ window.renderNews=items=>{window.setNewsLoading(false);let box=document.querySel
             .Replace("__REFRESH__", Html(StartLocale.Get(language, 4))).Replace("__CHANGE_CITY__", Html(StartLocale.Get(language, 5)))
             .Replace("__CITY__", Html(cityName))
             .Replace("__LOCALNEWS__", Html(StartLocale.Get(language, 3))).Replace("__CITY_JSON__", System.Text.Json.JsonSerializer.Serialize(city))
+            .Replace("__LOCALNEWS_JSON__", System.Text.Json.JsonSerializer.Serialize(StartLocale.Get(language, 3)))
             .Replace("__EMPTY_JSON__", System.Text.Json.JsonSerializer.Serialize(StartLocale.Get(language, 6)));
     }
 
