@@ -43,11 +43,11 @@ internal static class StartPage
         // Languages not listed fall back to the Latin "Browser".
         string identity = language switch { "az" or "uz" or "tk" => "Brauzer", "kk" or "ky" or "ru" => "Браузер", "fr" => "Navigateur", _ => "Browser" };
         // Placeholder names must never be substrings of one another, because Replace swaps every
-        // occurrence. The pairs __CITY__/__CITY_JSON__, __LOCALNEWS__/__LOCALNEWS_JSON__ and
-        // __SEARCH__/__SEARCH_LABEL_HTML__ avoid this only because the text after the shared part
-        // differs. Values going into markup are HTML-encoded. The *_JSON values are serialized
-        // instead, because they land inside script as string literals. renderNews fills titles and
-        // sources through textContent, so news text is never parsed as HTML.
+        // occurrence. The pairs __CITY__/__CITY_JSON__ and __SEARCH__/__SEARCH_LABEL_HTML__ avoid
+        // this only because the text after the shared part differs. Values going into markup are
+        // HTML-encoded. The *_JSON values are serialized instead, because they land inside
+        // script as string literals. renderNews fills titles and sources through textContent, so
+        // news text is never parsed as HTML. __LOCALNEWS__/__LOCALNEWS_JSON__ is safe the same way.
         return """
 <!doctype html><html lang="__LANG__"><head><meta charset="utf-8"><meta name="viewport" content="width=device-width,initial-scale=1">
 <style>
