@@ -283,6 +283,11 @@ public partial class MainWindow : Window
                 }
                 destination.Activate();
             }
+            // A last tab dragged straight into another window's strip also leaves Origin empty.
+            else if (Origin != destination && Origin.tabs.Count == 0)
+            {
+                Origin.Close();
+            }
         }
 
         /// <summary>

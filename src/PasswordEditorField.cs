@@ -167,6 +167,10 @@ internal sealed class PasswordEditorField : DockPanel
         revealed = false;
         RevealedInput.Clear();
         MaskedInput.Clear();
+        RevealedInput.Visibility = Visibility.Collapsed;
+        MaskedInput.Visibility = Visibility.Visible;
+        UpdateMask();
+        UpdateEyeButton();
     }
 
     private void UpdateMask()
