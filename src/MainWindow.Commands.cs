@@ -302,7 +302,7 @@ public partial class MainWindow : Window, IComponentConnector
 			activeTab.IsHome = true;
 			activeTab.SearchQuery = null;
 			activeTab.SearchPageVisible = false;
-			activeTab.Title = T(0);
+			activeTab.Title = T(Strings.NewTab);
 			activeTab.View.NavigateToString(HomeHtml());
 			// The start page shows an empty address bar rather than its internal address.
 			AddressBox.Text = "";
@@ -419,7 +419,7 @@ public partial class MainWindow : Window, IComponentConnector
 		{
 			menuItem.Items.Add(new MenuItem
 			{
-				Header = T(15),
+				Header = T(Strings.NoEntries),
 				IsEnabled = false
 			});
 		}
@@ -437,7 +437,7 @@ public partial class MainWindow : Window, IComponentConnector
 		{
 			menuItem.Items.Add(new MenuItem
 			{
-				Header = T(15),
+				Header = T(Strings.NoEntries),
 				IsEnabled = false
 			});
 		}
@@ -468,7 +468,7 @@ public partial class MainWindow : Window, IComponentConnector
 			items.Add(updateItem);
 			items.Add(new Separator());
 		}
-		MenuItem newTabItem = MenuAction(T(0), "＋", "Ctrl+T");
+		MenuItem newTabItem = MenuAction(T(Strings.NewTab), "＋", "Ctrl+T");
 		newTabItem.Click += async delegate
 		{
 			await AddTabAsync(null);

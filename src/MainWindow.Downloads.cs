@@ -136,7 +136,7 @@ public partial class MainWindow
         DownloadItemsPanel.Children.Clear();
         if (downloads.Count == 0)
         {
-            DownloadItemsPanel.Children.Add(new TextBlock { Text = T(Strings.NoDownloads), Margin = new Thickness(18, 24, 18, 30), Foreground = new SolidColorBrush(Color.FromRgb(91, 115, 131)), FontSize = 14 });
+            DownloadItemsPanel.Children.Add(new TextBlock { Text = T(Strings.NoEntries), Margin = new Thickness(18, 24, 18, 30), Foreground = new SolidColorBrush(Color.FromRgb(91, 115, 131)), FontSize = 14 });
             return;
         }
         // Only the newest 40 entries are drawn.

@@ -400,7 +400,7 @@ public partial class MainWindow : Window
     /// </summary>
     private static class Strings
     {
-        public const int NewTab = 0, NoDownloads = 15, DownloadCompleted = 17, DownloadMissingFile = 18;
+        public const int NewTab = 0, NoEntries = 15, DownloadCompleted = 17, DownloadMissingFile = 18;
     }
 
     private enum FillMode

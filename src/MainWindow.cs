@@ -465,7 +465,7 @@ public partial class MainWindow : Window
 
     private void ApplyLanguage()
     {
-        AddTabButton.ToolTip = T(0);
+        AddTabButton.ToolTip = T(Strings.NewTab);
         AddressBox.ToolTip = T(1);
         BackButton.ToolTip = T(2);
         ForwardButton.ToolTip = T(3);
@@ -527,7 +527,7 @@ public partial class MainWindow : Window
             Host = this,
             View = view,
             IsHome = target is null,
-            Title = T(0),
+            Title = T(Strings.NewTab),
             SearchQuery = searchResults ? ReadQuery(target) : null,
             LastSearchQuery = searchResults ? ReadQuery(target) : null,
             SearchCategory = searchResults ? SearchCategoryFromUrl(target) : "all",
