@@ -20,7 +20,7 @@ public partial class MainWindow : Window, IComponentConnector
 {
 	private Border TabCard(string title, string url, BitmapSource? preview, Action open, Action? close)
 	{
-		Border border = new Border
+		Border card = new Border
 		{
 			Height = 168.0,
 			Margin = new Thickness(4.0, 0.0, 4.0, 10.0),
@@ -35,7 +35,7 @@ public partial class MainWindow : Window, IComponentConnector
 		{
 			LastChildFill = true
 		};
-		DockPanel dockPanel = new DockPanel
+		DockPanel header = new DockPanel
 		{
 			Height = 28.0,
 			LastChildFill = true
@@ -62,7 +62,7 @@ public partial class MainWindow : Window, IComponentConnector
 			// Added before the icon and title so it docks right and the title, added last, fills
 			// the remaining width.
 			DockPanel.SetDock(closeButton, Dock.Right);
-			dockPanel.Children.Add(closeButton);
+			header.Children.Add(closeButton);
 		}
 		Border iconBorder = new Border
 		{
@@ -80,7 +80,7 @@ public partial class MainWindow : Window, IComponentConnector
 			VerticalAlignment = VerticalAlignment.Center
 		};
 		DockPanel.SetDock(iconBorder, Dock.Left);
-		dockPanel.Children.Add(iconBorder);
+		header.Children.Add(iconBorder);
 		TextBlock titleText = new TextBlock
 		{
 			Text = title,
@@ -90,9 +90,9 @@ public partial class MainWindow : Window, IComponentConnector
 			TextTrimming = TextTrimming.CharacterEllipsis,
 			VerticalAlignment = VerticalAlignment.Center
 		};
-		dockPanel.Children.Add(titleText);
-		DockPanel.SetDock(dockPanel, Dock.Top);
-		content.Children.Add(dockPanel);
+		header.Children.Add(titleText);
+		DockPanel.SetDock(header, Dock.Top);
+		content.Children.Add(header);
 		Border previewBorder = new Border
 		{
 			Background = Brushes.White,
@@ -125,12 +125,12 @@ public partial class MainWindow : Window, IComponentConnector
 		}
 		content.Children.Add(previewBorder);
 		// The whole card opens the tab on left mouse release.
-		border.MouseLeftButtonUp += delegate
+		card.MouseLeftButtonUp += delegate
 		{
 			open();
 		};
-		border.Child = content;
-		return border;
+		card.Child = content;
+		return card;
 	}
 
 	private static bool LooksLikeAddress(string value)

@@ -173,11 +173,11 @@ public partial class MainWindow : Window
     {
         // Only one tab drag can run at a time across all windows.
         if (TabDrag.Current is not null) return;
-        var windowPoint = e.GetPosition(surface);
-        var screenPoint = surface.PointToScreen(windowPoint);
-        var tabPoint = PointFromScreen(screenPoint);
+        var tabPoint = e.GetPosition(surface);
+        var screenPoint = surface.PointToScreen(tabPoint);
+        var windowPoint = PointFromScreen(screenPoint);
         SelectTab(tab);
-        TabDrag.Current = new TabDrag(this, tab, screenPoint, windowPoint.X, tabPoint.Y);
+        TabDrag.Current = new TabDrag(this, tab, screenPoint, tabPoint.X, windowPoint.Y);
         // SubTree capture keeps mouse moves coming to this window while the pointer is over child
         // elements.
         Mouse.Capture(this, CaptureMode.SubTree);
