@@ -520,13 +520,13 @@ public partial class MainWindow : Window, IComponentConnector
 			{
 				Header = $"{percent}%",
 				IsCheckable = true,
-				IsChecked = zoom.HasValue && Math.Abs(zoom.Value - (double)percent / 100.0) < 0.01
+				IsChecked = zoom.HasValue && Math.Abs(zoom.Value - percent / 100.0) < 0.01
 			};
 			zoomLevelItem.Click += delegate
 			{
 				if (activeTab != null)
 				{
-					activeTab.View.ZoomFactor = (double)percent / 100.0;
+					activeTab.View.ZoomFactor = percent / 100.0;
 				}
 			};
 			zoomItem.Items.Add(zoomLevelItem);
@@ -566,12 +566,11 @@ public partial class MainWindow : Window, IComponentConnector
 
 	private void OpenSettings(string section = "startup")
 	{
-		SettingsWindow? current = this.settingsWindow;
 		// A visible settings window is reused and switched to the requested section instead of
 		// opening a second one.
-		if (current != null && current.IsVisible)
+		if (this.settingsWindow != null && this.settingsWindow.IsVisible)
 		{
-			this.settingsWindow!.ShowSection(section);
+			this.settingsWindow.ShowSection(section);
 			return;
 		}
 		this.settingsWindow = new SettingsWindow(settings.Language, settings.SearchEngine, settings.StartupMode, settings.StartupPages, delegate(SettingsState state)

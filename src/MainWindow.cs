@@ -332,7 +332,7 @@ public partial class MainWindow : Window
             }
         }
 
-        if (!Locale.Languages.Any(item => item.Item1 == settings.Language))
+        if (!Locale.Languages.Any(item => item.Code == settings.Language))
         {
             settings.Language = Locale.SystemLanguage;
         }

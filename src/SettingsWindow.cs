@@ -485,13 +485,12 @@ internal sealed class SettingsWindow : Window
             FontSize = 12,
             Foreground = Brush("#6A8090"),
         });
-        var checkingStatus = status;
         // Every render of the about page starts a fresh check, and only the check holding the
         // latest id may write its result.
         var requestId = ++aboutCheckId;
         // The task is not awaited. CheckAboutAsync catches failures of checkUpdate itself, so a
         // failed check only changes the status text.
-        _ = CheckAboutAsync(checkingStatus, requestId);
+        _ = CheckAboutAsync(status, requestId);
     }
 
     private async Task CheckAboutAsync(TextBlock status, int requestId)

@@ -10,7 +10,7 @@ internal static class StartLocale
     /// An unknown language falls back to English. A key outside 0 to 7 throws
     /// IndexOutOfRangeException, and a null language throws because Dictionary keys cannot be null.
     /// </summary>
-    public static string Get(string language, int key) => Copy.GetValueOrDefault(language, Copy["en"])[(int)key];
+    public static string Get(string language, int key) => Copy.GetValueOrDefault(language, Copy["en"])[key];
 
     /// <summary>
     /// Every array must keep exactly eight entries in this order: search placeholder, recent label,
