@@ -8,15 +8,13 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Microsoft.Web.WebView2.Core;
 
-#nullable enable
 namespace BrinoLio;
 
-public partial class MainWindow : Window, IComponentConnector
+public partial class MainWindow : Window
 {
 	private Border TabCard(string title, string url, BitmapSource? preview, Action open, Action? close)
 	{

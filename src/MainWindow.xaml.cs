@@ -27,7 +27,6 @@ using Application = System.Windows.Application;
 using Cursors = System.Windows.Input.Cursors;
 using DragDrop = System.Windows.DragDrop;
 using Path = System.IO.Path;
-using ClipboardFormat = System.Windows.Clipboard;
 using Binding = System.Windows.Data.Binding;
 
 namespace BrinoLio;
